@@ -29,9 +29,8 @@ namespace toxlsx
                         return;
                     }
 
-                    // Any path containing this text anywhere is handled here, not only one ending
-                    // with it.
-                    if (inputPath.Contains(".csv"))
+                    // Only a path ending in .csv is rewritten in place as text.
+                    if (inputPath.EndsWith(".csv"))
                     {
                         // Output goes to a side file first so the input is never half-overwritten;
                         // the swap happens only after both streams close.
@@ -68,14 +67,19 @@ namespace toxlsx
                         return;
                     }
 
-                    // Only the last sheet's outcome counts: a CSV-bound sheet overwrites this
-                    // path, and every later sheet either rewrites it again or leaves it, so the
-                    // file opened at the end is the one from the final sheet processed.
+                    // Only the last sheet's outcome counts: a CSV-bound sheet sets this path to the
+                    // .csv and a copied sheet sets it back to the .xlsx, so the file opened at the
+                    // end is the one from the final sheet processed.
                     string outputPath = System.IO.Path.ChangeExtension(inputPath, ".xlsx");
                     using (System.IO.FileStream fs = new System.IO.FileStream(inputPath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                     {
                         NPOI.HSSF.UserModel.HSSFWorkbook oldWb = new NPOI.HSSF.UserModel.HSSFWorkbook(fs);
                         NPOI.XSSF.UserModel.XSSFWorkbook newWb = new NPOI.XSSF.UserModel.XSSFWorkbook();
+                        // One style serves every plain numeric cell of the workbook. The format shows
+                        // whole thousands-grouped numbers, so 1234.56 displays as 1,235 while the
+                        // stored value keeps its decimals.
+                        NPOI.SS.UserModel.ICellStyle numberStyle = newWb.CreateCellStyle();
+                        numberStyle.DataFormat = newWb.CreateDataFormat().GetFormat("#,##0");
                         for (int s = 0; s < oldWb.NumberOfSheets; s++)
                         {
                             NPOI.SS.UserModel.ISheet oldSheet = oldWb.GetSheetAt(s);
@@ -104,9 +108,9 @@ namespace toxlsx
                                         if (oldRow == null) continue;
                                         System.Collections.Generic.List<string> rowValues = new System.Collections.Generic.List<string>();
                                         // LastCellNum is one past the last cell index, so the loop
-                                        // stops before it; missing cells between present ones
-                                        // become empty fields so columns stay aligned.
-                                        for (int c = oldRow.FirstCellNum; c < oldRow.LastCellNum; c++)
+                                        // stops before it; missing cells from column 0 on become
+                                        // empty fields so columns stay aligned.
+                                        for (int c = 0; c < oldRow.LastCellNum; c++)
                                         {
                                             NPOI.SS.UserModel.ICell oldCell = oldRow.GetCell(c);
                                             if (oldCell == null)
@@ -168,15 +172,6 @@ namespace toxlsx
                                             else
                                             {
                                                 newCell.SetCellValue(oldCell.NumericCellValue);
-                                                // A new style and format lookup is made for every
-                                                // plain numeric cell, so the number of styles grows
-                                                // with the number of such cells.
-                                                NPOI.SS.UserModel.ICellStyle numberStyle = newWb.CreateCellStyle();
-                                                NPOI.SS.UserModel.IDataFormat df = newWb.CreateDataFormat();
-                                                // The format shows whole thousands-grouped numbers,
-                                                // so 1234.56 displays as 1,235 while the stored
-                                                // value keeps its decimals.
-                                                numberStyle.DataFormat = df.GetFormat("#,##0");
                                                 newCell.CellStyle = numberStyle;
                                             }
                                         }
@@ -189,6 +184,7 @@ namespace toxlsx
                                 // The whole workbook is written again after every sheet under the
                                 // row limit, so the file on disk grows sheet by sheet and the last
                                 // write holds all copied sheets.
+                                outputPath = System.IO.Path.ChangeExtension(inputPath, ".xlsx");
                                 using (System.IO.FileStream outFs = new System.IO.FileStream(outputPath, System.IO.FileMode.Create, System.IO.FileAccess.Write))
                                 {
                                     newWb.Write(outFs, false);
