@@ -20,10 +20,9 @@ namespace norritia
         public Form1()
         {
             InitializeComponent();
-            // Strip everything from the first dot, so "norritia.exe" gives "norritia", the form
-            // GetProcessesByName expects.
-            string send = System.IO.Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName);
-            send = send.Substring(0, send.IndexOf("."));
+            // The process name without extension, "norritia", is the form GetProcessesByName
+            // expects.
+            string send = Process.GetCurrentProcess().ProcessName;
             String application_path = System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
             // Count the running processes that share this executable's name
             Process[] processl = Process.GetProcessesByName(send);
@@ -856,7 +855,7 @@ namespace norritia
         {
             string sefsh = "";
             System.Net.HttpWebRequest webRequest = (System.Net.HttpWebRequest)WebRequest.Create(
-                 "https://www.jalvalio.example/doit.asmx/"+req);
+                 System.Configuration.ConfigurationManager.AppSettings["serviceaddress"] + req);
 
             webRequest.Method = "get";
             webRequest.KeepAlive = true;
