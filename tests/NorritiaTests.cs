@@ -14,8 +14,6 @@ namespace tests
         const string Error = "در انجام عملیات مشکلی وجود دارد .مجددا تلاش نمایید. باتشکر";
         const string NoInternet = "برای استفاده از این امکانات نیاز به اینترنت دارید ";
 
-        internal static readonly Dictionary<int, string> LocalServer = new Dictionary<int, string> { [9] = "127.0.0.1", [10] = "SQLEXPRESS,14330" };
-
         /// <summary>Creates Form1 as Program does, from the install folder, and shows it.</summary>
         internal static Form1 Open(TestInstall install)
         {
@@ -34,13 +32,13 @@ namespace tests
         }
 
         internal static string ServiceData(string lines, string gold = "") =>
-            "{\"words\": {\"andgetcall\": \"w1\", \"checktala\": \"w2\", \"getmisscall\": \"w3\"}, \"lines\": [" + lines + "], \"gold\": {" + gold + "}, "
+            "{\"words\": {\"andgetcall\": \"SERVICE_PASSWORD_1\", \"checktala\": \"SERVICE_PASSWORD_2\", \"getmisscall\": \"SERVICE_PASSWORD_3\"}, \"lines\": [" + lines + "], \"gold\": {" + gold + "}, "
             + "\"messages\": {\"nofree\": \"all busy$later\", \"notgold\": \"no gold\", \"registered\": \"we will call\"}}";
 
         [Fact]
         public void StartOpensTheWindowWithItsTwoButtons()
         {
-            using (TestInstall install = new TestInstall(LocalServer))
+            using (TestInstall install = new TestInstall(new Dictionary<int, string>()))
             using (Form1 form = Open(install))
             {
                 Assert.True(form.Visible);
@@ -53,18 +51,17 @@ namespace tests
         [Fact]
         public void Button1ShowsTheFreeLinesOrTheErrorMessage()
         {
-            using (TestInstall install = new TestInstall(LocalServer))
+            using (TestInstall install = new TestInstall(new Dictionary<int, string>()))
             using (Form1 form = Open(install))
             {
-                using (new StandIn("support_service.py", ServicePort, ServiceData("{\"number\": \"111\", \"free\": true}, {\"number\": \"222\", \"free\": false}, {\"number\": \"333\", \"free\": true}")
-                    .Replace("\"w1\"", "\"SERVICE_PASSWORD_1\"")))
+                using (new StandIn("support_service.py", ServicePort, ServiceData("{\"number\": \"111\", \"free\": true}, {\"number\": \"222\", \"free\": false}, {\"number\": \"333\", \"free\": true}")))
                 {
                     string shown = Assert.Single(Click(form, "button1"));
                     Assert.StartsWith("مشتري گرامي " + Environment.NewLine, shown);
                     Assert.EndsWith("شماره های زیر آماده پاسخگویی به شما هستند" + Environment.NewLine + "111" + Environment.NewLine + "333" + Environment.NewLine, shown);
                 }
                 // The service refuses a wrong access word.
-                using (new StandIn("support_service.py", ServicePort, ServiceData("{\"number\": \"111\", \"free\": true}")))
+                using (new StandIn("support_service.py", ServicePort, ServiceData("{\"number\": \"111\", \"free\": true}").Replace("SERVICE_PASSWORD_1", "another word")))
                     Assert.Equal(new[] { Error, Error }, Click(form, "button1"));
             }
         }

@@ -7,9 +7,9 @@ using System.Text;
 namespace tests
 {
     /// <summary>
-    /// A product install folder for Form1: the settings file icon\sefsend.png holding fields 3 to 10
-    /// (each character a three-digit code at the positions the program reads, ended by code 255),
-    /// and the fallback serial file icon\libeay321.dll.
+    /// A product install folder for Form1: the settings file icon\sefsend.png holding the given fields
+    /// (each character a three-digit code at the positions the program reads; code 255, which ends
+    /// a field, fills every other position), and the fallback serial file icon\libeay321.dll.
     /// </summary>
     sealed class TestInstall : IDisposable
     {
@@ -29,7 +29,7 @@ namespace tests
         public TestInstall(Dictionary<int, string> fields, string fallbackSerial = null, string productExe = null)
         {
             Directory.CreateDirectory(Path.Combine(Dir, "icon"));
-            int[] codes = Enumerable.Repeat(32, 1040).ToArray();
+            int[] codes = Enumerable.Repeat(255, 1040).ToArray();
             foreach (KeyValuePair<int, string> field in fields)
             {
                 string text = field.Value + "\u00ff";
