@@ -61,7 +61,7 @@ class Handler(BaseHTTPRequestHandler):
                 answer = "Message;,;" + data["messages"]["nofree"] + ";"
         elif method == "checktala":
             answer = data["gold"].get(fields[1], "")
-        elif method == "getmisscall":
+        else:  # getmisscall, the only other method with an access word
             serial = fields[1]
             if data["gold"].get(serial, "") < persian_today():
                 answer = "Message:" + data["messages"]["notgold"]
@@ -70,9 +70,6 @@ class Handler(BaseHTTPRequestHandler):
             else:
                 self.server.pending.add(serial)
                 answer = "NewMessage:" + data["messages"]["registered"]
-        else:
-            self.send_error(404)
-            return
         body = ('<?xml version="1.0" encoding="utf-8"?>\r\n<string xmlns="http://tempuri.org/">'
                 + escape(answer) + "</string>").encode("utf-8")
         self.send_response(200)

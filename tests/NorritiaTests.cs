@@ -76,9 +76,9 @@ namespace tests
             {
                 Func<string, string> text = reply => (string)extract.Invoke(form, new object[] { "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<string xmlns=\"http://tempuri.org/\">" + reply });
                 Assert.Equal("all busy" + Environment.NewLine + "later", text("Message;,;all busy$later;</string>"));
-                Assert.EndsWith("هستند" + Environment.NewLine + "111" + Environment.NewLine + "222" + Environment.NewLine, text("LOGok;,;111;,;222;,;</string>"));
                 Assert.Equal("NewMessage:we will" + Environment.NewLine + "call", text("NewMessage:we will$call</string>"));
                 Assert.Equal("", text("NewMessage:cut short"));
+                // The button 1 test reads a list of free lines end to end.
                 // A list or message cut short throws, and getfromhttp shows its error message.
                 Assert.IsType<ArgumentOutOfRangeException>(Assert.Throws<TargetInvocationException>(() => text("LOGok;,;111;,;222")).InnerException);
             }
