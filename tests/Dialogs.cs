@@ -10,11 +10,11 @@ namespace tests
 {
     /// <summary>
     /// Runs code that shows message boxes under Xvfb: a timer on the same thread reads each box's
-    /// text (Mono keeps it in the private field msgbox_text) and closes it.
+    /// text (Mono keeps it in the private field msgbox_text), runs atEachBox and closes it.
     /// </summary>
     static class Dialogs
     {
-        public static List<string> Shown(Action action)
+        public static List<string> Shown(Action action, Action atEachBox = null)
         {
             List<string> texts = new List<string>();
             using (Timer timer = new Timer { Interval = 100 })
@@ -26,6 +26,7 @@ namespace tests
                         FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                         if (text == null) continue;
                         texts.Add((string)text.GetValue(form));
+                        atEachBox?.Invoke();
                         form.Close();
                     }
                 };

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -17,8 +18,10 @@ namespace tests
 
         public void Dispose() { Directory.Delete(dir, true); }
 
-        /// <summary>Runs toxlsx's Main as the accounting product runs it and returns the message boxes shown.</summary>
-        static List<string> Run(params string[] args)
+        static List<string> Run(params string[] args) => Run(null, args);
+
+        /// <summary>Runs toxlsx's Main as the accounting product runs it, calling atEachBox while each message box is open, and returns the boxes shown.</summary>
+        static List<string> Run(Action atEachBox, params string[] args)
         {
             MethodInfo main = Assembly.Load("toxlsx").GetType("toxlsx.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
             return Dialogs.Shown(() =>
@@ -26,7 +29,7 @@ namespace tests
                 try { main.Invoke(null, new object[] { args }); }
                 // Mono's shell execute cannot open the output file; everything before it has run.
                 catch (TargetInvocationException e) when (e.InnerException is System.ComponentModel.Win32Exception) { }
-            });
+            }, atEachBox);
         }
 
         static void Save(HSSFWorkbook wb, string path)
@@ -50,6 +53,9 @@ namespace tests
             date.CellStyle.DataFormat = wb.CreateDataFormat().GetFormat("yyyy-mm-dd");
             row.CreateCell(2).SetCellValue(1234.56);
             row.CreateCell(3).SetCellValue(true);
+            ICell formula = row.CreateCell(5);
+            formula.SetCellFormula("C1*2");
+            new HSSFFormulaEvaluator(wb).EvaluateFormulaCell(formula);
             sheet.CreateRow(2).CreateCell(4).SetCellValue(7);
             Save(wb, xls);
 
@@ -68,7 +74,8 @@ namespace tests
                 Assert.Equal(new DateTime(2024, 3, 20), first.GetCell(1).DateCellValue);
                 Assert.Equal(1234.56, first.GetCell(2).NumericCellValue);
                 Assert.Equal("#,##0", first.GetCell(2).CellStyle.GetDataFormatString());
-                Assert.Equal("TRUE", first.GetCell(3).StringCellValue);
+                Assert.True(first.GetCell(3).BooleanCellValue);
+                Assert.Equal(2469.12, first.GetCell(5).NumericCellValue);
                 Assert.Equal(7, copy.GetRow(2).GetCell(4).NumericCellValue);
                 Assert.Equal("#,##0", copy.GetRow(2).GetCell(4).CellStyle.GetDataFormatString());
                 // One number style for the workbook, not one per numeric cell.
@@ -77,7 +84,7 @@ namespace tests
         }
 
         [Fact]
-        public void LargeSheetBecomesCsvAndLaterSmallSheetStillGoesToXlsx()
+        public void LargeSheetsBecomeOneCsvAndASmallSheetBetweenThemStillGoesToXlsx()
         {
             string xls = Path.Combine(dir, "big.xls");
             HSSFWorkbook wb = new HSSFWorkbook();
@@ -98,17 +105,23 @@ namespace tests
             big.CreateRow(1).CreateCell(2).SetCellValue("x");
             big.CreateRow(1001).CreateCell(0).SetCellValue(1);
             wb.CreateSheet("small").CreateRow(0).CreateCell(0).SetCellValue("ك");
+            wb.CreateSheet("big2").CreateRow(1001).CreateCell(0).SetCellValue(2);
             Save(wb, xls);
 
-            List<string> shown = Run("AlribexSs156", xls);
+            // The input stays until the whole workbook is converted.
+            List<bool> inputWhileShown = new List<bool>();
+            List<string> shown = Run(() => inputWhileShown.Add(File.Exists(xls)), "AlribexSs156", xls);
 
             string csv = Path.Combine(dir, "big.csv"), xlsx = Path.Combine(dir, "big.xlsx");
-            Assert.Equal(new[] { "فایل برای آپلود در سامانه ایجاد شد" + Environment.NewLine + csv, "فایل برای آپلود در سامانه ایجاد شد" + Environment.NewLine + xlsx }, shown);
+            Assert.Equal(new[] { csv, xlsx, csv }.Select(path => "فایل برای آپلود در سامانه ایجاد شد" + Environment.NewLine + path), shown);
+            Assert.Equal(new[] { true, true, true }, inputWhileShown);
+            Assert.False(File.Exists(xls));
             string[] lines = File.ReadAllLines(csv, System.Text.Encoding.UTF8);
-            Assert.Equal(3, lines.Length);
+            Assert.Equal(4, lines.Length);
             Assert.Equal("\"یک, \"\"دو\"\"\",line1 line2,12345678901234,0.25,2023/01/05,24691357802468", lines[0]);
             Assert.Equal(",,x", lines[1]);
             Assert.Equal("1", lines[2]);
+            Assert.Equal("2", lines[3]);
             using (FileStream fs = File.OpenRead(xlsx))
                 Assert.Equal("ک", new XSSFWorkbook(fs).GetSheet("small").GetRow(0).GetCell(0).StringCellValue);
         }

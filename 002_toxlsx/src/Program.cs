@@ -71,6 +71,10 @@ namespace toxlsx
                     // .csv and a copied sheet sets it back to the .xlsx, so the file opened at the
                     // end is the one from the final sheet processed.
                     string outputPath = System.IO.Path.ChangeExtension(inputPath, ".xlsx");
+                    // Large sheets after the first one add their rows to the same CSV.
+                    bool csvStarted = false;
+                    // The input is deleted once the read stream is closed, if a sheet went to the .xlsx.
+                    bool xlsxWritten = false;
                     using (System.IO.FileStream fs = new System.IO.FileStream(inputPath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                     {
                         NPOI.HSSF.UserModel.HSSFWorkbook oldWb = new NPOI.HSSF.UserModel.HSSFWorkbook(fs);
@@ -92,10 +96,9 @@ namespace toxlsx
                                 // Write to CSV (comma separated)
                                 string csvPath = System.IO.Path.ChangeExtension(inputPath, ".csv");
                                 outputPath = csvPath;
-                                // Each sheet over the limit writes to the same path with overwrite
-                                // on, so with several large sheets only the last one's rows remain
-                                // in the file.
-                                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(csvPath, false, System.Text.Encoding.UTF8))
+                                // Each sheet over the limit writes to the same path: the first one
+                                // overwrites it and later ones append their rows.
+                                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(csvPath, csvStarted, System.Text.Encoding.UTF8))
                                 {
                                     NPOI.SS.UserModel.DataFormatter displayFormatter = new NPOI.SS.UserModel.DataFormatter(System.Globalization.CultureInfo.InvariantCulture);
                                     // The evaluator is only used by the formatter fallback; cached
@@ -138,6 +141,7 @@ namespace toxlsx
                                         sw.WriteLine(string.Join(",", rowValues));
                                     }
                                 }
+                                csvStarted = true;
 
                                 System.Windows.Forms.MessageBox.Show("فایل برای آپلود در سامانه ایجاد شد" + System.Environment.NewLine + csvPath);
                             }
@@ -156,14 +160,16 @@ namespace toxlsx
                                         if (oldCell == null) continue;
 
                                         NPOI.SS.UserModel.ICell newCell = newRow.CreateCell(c);
+                                        // A formula cell is copied as its cached result.
+                                        NPOI.SS.UserModel.CellType cellType = oldCell.CellType == NPOI.SS.UserModel.CellType.Formula ? oldCell.CachedFormulaResultType : oldCell.CellType;
 
-                                        if (oldCell.CellType == NPOI.SS.UserModel.CellType.String)
+                                        if (cellType == NPOI.SS.UserModel.CellType.String)
                                         {
                                             string val = oldCell.StringCellValue;
                                             val = val.Replace('ي', 'ی').Replace('ك', 'ک');
                                             newCell.SetCellValue(val);
                                         }
-                                        else if (oldCell.CellType == NPOI.SS.UserModel.CellType.Numeric)
+                                        else if (cellType == NPOI.SS.UserModel.CellType.Numeric)
                                         {
                                             if (NPOI.SS.UserModel.DateUtil.IsCellDateFormatted(oldCell))
                                             {
@@ -174,6 +180,10 @@ namespace toxlsx
                                                 newCell.SetCellValue(oldCell.NumericCellValue);
                                                 newCell.CellStyle = numberStyle;
                                             }
+                                        }
+                                        else if (cellType == NPOI.SS.UserModel.CellType.Boolean)
+                                        {
+                                            newCell.SetCellValue(oldCell.BooleanCellValue);
                                         }
                                         else
                                         {
@@ -189,14 +199,13 @@ namespace toxlsx
                                 {
                                     newWb.Write(outFs, false);
                                 }
-                                // The input is deleted right after the first sheet under the row
-                                // limit is written; the read stream is still open on it at this
-                                // point.
-                                System.IO.File.Delete(inputPath);
+                                xlsxWritten = true;
                                 System.Windows.Forms.MessageBox.Show("فایل برای آپلود در سامانه ایجاد شد" + System.Environment.NewLine + outputPath);
                             }// End of 1000 row
                         }
                     }
+                    if (xlsxWritten)
+                        System.IO.File.Delete(inputPath);
                     // Shell execution opens the file with whatever program is associated with its
                     // extension.
                     System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
