@@ -62,11 +62,14 @@ namespace tests
                     Assert.Equal("BAS12345", Serial(install));
                 }
             }
-            // An empty field 4 keeps fields 9 and 10, the default login, and the database named after the install folder.
-            int defaultPort = nextPort++;
-            using (TestInstall install = new TestInstall(new Dictionary<int, string> { [3] = "127.0.0.2", [7] = "acc", [9] = "127.0.0.1", [10] = "SQLEXPRESS," + defaultPort }, "BAS99999"))
-            using (Database(defaultPort, "sa", "SQL_PASSWORD_PLACEHOLDER", ("bas90_data_" + install.Dir.Substring(0, 1) + "#" + install.Dir.Substring(2)).Replace(@"\", "#"), "T12345678901"))
-                Assert.Equal("BAS12345", Serial(install));
+            // An empty field 4, or one naming the install folder itself, keeps fields 9 and 10, the default login, and the database named after the install folder.
+            foreach (string dataPath in new[] { "", Path.Combine(Path.GetTempPath(), "same-" + nextPort) })
+            {
+                int defaultPort = nextPort++;
+                using (TestInstall install = new TestInstall(new Dictionary<int, string> { [3] = "127.0.0.2", [4] = dataPath, [7] = "acc", [9] = "127.0.0.1", [10] = "SQLEXPRESS," + defaultPort }, "BAS99999", null, dataPath == "" ? null : dataPath))
+                using (Database(defaultPort, "sa", "SQL_PASSWORD_PLACEHOLDER", ("bas90_data_" + install.Dir.Substring(0, 1) + "#" + install.Dir.Substring(2)).Replace(@"\", "#"), "T12345678901"))
+                    Assert.Equal("BAS12345", Serial(install));
+            }
         }
 
         [Fact]

@@ -7,9 +7,10 @@ using System.Text;
 namespace tests
 {
     /// <summary>
-    /// A product install folder for Form1: the settings file icon\sefsend.png holding the given fields
-    /// (each character a three-digit code at the positions the program reads; code 255, which ends
-    /// a field, fills every other position), and the fallback serial file icon\libeay321.dll.
+    /// A product install folder for Form1 (a new temporary folder, or dir): the settings file
+    /// icon\sefsend.png holding the given fields (each character a three-digit code at the positions
+    /// the program reads; code 255, which ends a field, fills every other position), and the
+    /// fallback serial file icon\libeay321.dll.
     /// </summary>
     sealed class TestInstall : IDisposable
     {
@@ -26,8 +27,9 @@ namespace tests
 
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "install-" + Guid.NewGuid().ToString("N"));
 
-        public TestInstall(Dictionary<int, string> fields, string fallbackSerial = null, string productExe = null)
+        public TestInstall(Dictionary<int, string> fields, string fallbackSerial = null, string productExe = null, string dir = null)
         {
+            Dir = dir ?? Dir;
             Directory.CreateDirectory(Path.Combine(Dir, "icon"));
             int[] codes = Enumerable.Repeat(255, 1040).ToArray();
             foreach (KeyValuePair<int, string> field in fields)

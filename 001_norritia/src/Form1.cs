@@ -82,9 +82,9 @@ namespace norritia
                 sqlinstance = sqlinstance + @"\" + getregnew(10, curdir);
                 string dbdata = getregnew(4, curdir);
                 // Fields 3, 6, 7 and 8 replace the default server, instance and login only when
-                // field 4 names a data path different from the one derived from the working
-                // directory. An empty field 4 keeps the defaults.
-                if (dbdata.Length>0 && !dbdata.Equals(databasename))
+                // field 4 names a data path different from the working directory. An empty field
+                // 4 keeps the defaults.
+                if (dbdata.Length>0 && !dbdata.Equals(curdir))
                 {
                     sqlinstance = getregnew(3, curdir);
                     if (dbdata.Length< 1)
@@ -920,7 +920,7 @@ namespace norritia
                 {
                     m = (short.Parse(m) - 1).ToString();
 
-                    d = (pc.GetDaysInMonth(pc.GetYear(DateTime.Now), pc.GetMonth(DateTime.Now)) + short.Parse(d)).ToString();
+                    d = (pc.GetDaysInMonth(pc.GetYear(pc.AddMonths(DateTime.Now, -1)), pc.GetMonth(pc.AddMonths(DateTime.Now, -1))) + short.Parse(d)).ToString();
                 }
                 if (short.Parse(m) < 1)
                 {
@@ -951,7 +951,7 @@ namespace norritia
                 {
                     m = (short.Parse(m) - 1).ToString();
 
-                    d = (pc.GetDaysInMonth(pc.GetYear(DateTime.Now), pc.GetMonth(DateTime.Now)) + short.Parse(d)).ToString();
+                    d = (pc.GetDaysInMonth(pc.GetYear(pc.AddMonths(DateTime.Now, -1)), pc.GetMonth(pc.AddMonths(DateTime.Now, -1))) + short.Parse(d)).ToString();
                 }
                 if (short.Parse(m) < 1)
                 {
