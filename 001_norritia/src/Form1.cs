@@ -22,13 +22,12 @@ namespace norritia
             InitializeComponent();
             // The process name without extension, "norritia", is the form GetProcessesByName
             // expects.
-            string send = Process.GetCurrentProcess().ProcessName;
-            String application_path = System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+            string processName = Process.GetCurrentProcess().ProcessName;
             // Count the running processes that share this executable's name
-            Process[] processl = Process.GetProcessesByName(send);
+            Process[] processes = Process.GetProcessesByName(processName);
 
             // quit if another instance is already running
-            if (processl.Length >= 2)
+            if (processes.Length >= 2)
             {
                 // The count includes this process, so two or more means another copy is running.
                 // Exit code 10 is returned before any database or network work.
@@ -134,10 +133,10 @@ namespace norritia
 
         private void button1_Click(object sender, EventArgs e)
         {
-            string wstr = getfromhttp("andgetcall?str=SERVICE_PASSWORD_1;");
-            if (wstr.Length > 0)
+            string reply = getfromhttp("andgetcall?str=SERVICE_PASSWORD_1;");
+            if (reply.Length > 0)
             {
-                MessageBox.Show(wstr);
+                MessageBox.Show(reply);
             }
             else
                 MessageBox.Show("در انجام عملیات مشکلی وجود دارد .مجددا تلاش نمایید. باتشکر");
@@ -149,64 +148,64 @@ namespace norritia
         /// element. Any exception here, such as a reply without "&lt;/string&gt;" in the first two
         /// shapes, reaches getfromhttp, which shows its error message and returns "".
         /// </summary>
-        string extractwebresult(string sefsh)
+        string extractwebresult(string reply)
         {
-            string sueww = "";
+            string text = "";
             // <?xml version="1.0" encoding="utf-8"?>
             //<string xmlns="http://tempuri.org/"></string>
-            if (sefsh.IndexOf("Message;,;") > 0)
+            if (reply.IndexOf("Message;,;") > 0)
             {
                 // Skip the 10-character marker; the cut below also drops the one character just
                 // before "</string>". Example: "Message;,;Busy;</string>" yields "Busy".
-                sueww = sefsh.Substring(sefsh.IndexOf("Message;,;") + 10);
-                sueww = sueww.Substring(0, sueww.IndexOf("</string>") - 1);
+                text = reply.Substring(reply.IndexOf("Message;,;") + 10);
+                text = text.Substring(0, text.IndexOf("</string>") - 1);
             }
             else
-                if (sefsh.IndexOf("LOGok;,;") > 0)
+                if (reply.IndexOf("LOGok;,;") > 0)
             {
-                string rstr = @"مشتري گرامي "+ Environment.NewLine;
-                rstr = rstr + @"توصیه می کنیم برای تسهیل در استفاده از تماس هوشمند ،از کلوپ نمونه به آدرس زیر آپ کلوپ نمونه را روی موبایل خود نصب نمایید " + Environment.NewLine;
-                rstr = rstr + @"www.jalvalio.example" + Environment.NewLine;
-                rstr = rstr + @"با استفاده از این اَپ موبایل شما اتوماتیک با کارشناس آماده خدمات تماس خواهد گرفت و نیازی به شماره گیری توسط شما نخواهد بود" + Environment.NewLine;
-                rstr = rstr + @"در عین حال هم اکنون اگر مشتری دیگری تماس نگیرد ، شماره های زیر آماده پاسخگویی به شما هستند" + Environment.NewLine;
+                string message = @"مشتري گرامي "+ Environment.NewLine;
+                message = message + @"توصیه می کنیم برای تسهیل در استفاده از تماس هوشمند ،از کلوپ نمونه به آدرس زیر آپ کلوپ نمونه را روی موبایل خود نصب نمایید " + Environment.NewLine;
+                message = message + @"www.jalvalio.example" + Environment.NewLine;
+                message = message + @"با استفاده از این اَپ موبایل شما اتوماتیک با کارشناس آماده خدمات تماس خواهد گرفت و نیازی به شماره گیری توسط شما نخواهد بود" + Environment.NewLine;
+                message = message + @"در عین حال هم اکنون اگر مشتری دیگری تماس نگیرد ، شماره های زیر آماده پاسخگویی به شما هستند" + Environment.NewLine;
 
                 // Adding 5 skips only "LOGok", leaving ";,;" at the front so each loop pass starts
                 // at a separator. Example: "LOGok;,;111;,;222;,;" yields "111" and "222", one per
                 // line under the header text.
-                sueww = sefsh.Substring(sefsh.IndexOf("LOGok;,;") + 5);
-                sueww = sueww.Substring(0, sueww.IndexOf("</string>"));
-                string teww = "";
+                text = reply.Substring(reply.IndexOf("LOGok;,;") + 5);
+                text = text.Substring(0, text.IndexOf("</string>"));
+                string phone = "";
                 // Each pass drops the leading separator, takes the item up to the next separator
                 // and keeps the rest starting at that separator. The list must end with ";,;". The
                 // break on a lone ";,;" stops the loop there, and an item with no separator after
                 // it makes Substring throw.
-                while (sueww.IndexOf(";,;") > -1)
+                while (text.IndexOf(";,;") > -1)
                 {
-                    sueww = sueww.Substring(sueww.IndexOf(";,;") + 3);
-                    teww = sueww.Substring(0, sueww.IndexOf(";,;"));
-                    sueww = sueww.Substring(sueww.IndexOf(";,;"));
-                    rstr = rstr + teww + Environment.NewLine;
-                    if (sueww.Equals(@";,;"))
+                    text = text.Substring(text.IndexOf(";,;") + 3);
+                    phone = text.Substring(0, text.IndexOf(";,;"));
+                    text = text.Substring(text.IndexOf(";,;"));
+                    message = message + phone + Environment.NewLine;
+                    if (text.Equals(@";,;"))
                         break;
                 }
-                if (rstr.Length > 0)
-                    sueww = rstr;
+                if (message.Length > 0)
+                    text = message;
 
             }
             else
             {
                 // <?xml version="1.0" encoding="utf-8"?>
                 //<string xmlns="http://tempuri.org/">...</string>
-                sueww = sefsh.Substring(sefsh.IndexOf("tempuri.org") + 14);
-                if (sueww.IndexOf("</string>") > -1)
-                    sueww = sueww.Substring(0, sueww.IndexOf("</string>"));
+                text = reply.Substring(reply.IndexOf("tempuri.org") + 14);
+                if (text.IndexOf("</string>") > -1)
+                    text = text.Substring(0, text.IndexOf("</string>"));
                 else
-                    sueww = "";
+                    text = "";
             }
             // The service uses "$" for a line break, and this applies to every reply shape.
-            sueww = sueww.Replace("$", Environment.NewLine);
+            text = text.Replace("$", Environment.NewLine);
 
-            return sueww;
+            return text;
         }
         /// <summary>
         /// Reads the licence serial from the product database. When the result is not exactly 8
@@ -306,12 +305,12 @@ namespace norritia
             string retstr = "";
             try
             {
-                string rstr = File.ReadAllText(curdir + @"\icon\sefsend.png");
-                string ersh = "";
+                string settings = File.ReadAllText(curdir + @"\icon\sefsend.png");
+                string triple = "";
                 // The three-zero pad makes position i read the file's i-th triple counting from
                 // one; position 0 is the pad itself. Example: file "065066" becomes "000065066",
                 // so i = 1 gives 65 ('A') and i = 2 gives 66 ('B').
-                rstr = "000" + rstr;
+                settings = "000" + settings;
                 char xchr;
                 int x;
                 // The scan reads all 1040 positions, so the file must hold at least 3117
@@ -320,10 +319,10 @@ namespace norritia
                 for (int i = 0; i < 1040; i++)
                 {
                     x = i * 3;
-                    ersh = rstr.Substring(x, 1) + rstr.Substring(x + 1, 1) + rstr.Substring(x + 2, 1);
+                    triple = settings.Substring(x, 1) + settings.Substring(x + 1, 1) + settings.Substring(x + 2, 1);
                     // A triple holding anything but digits makes int.Parse throw, with the same
                     // partial result.
-                    x = int.Parse(ersh);
+                    x = int.Parse(triple);
                     xchr = (char)(x);
                     if (i == 7)
                     {
@@ -853,7 +852,7 @@ namespace norritia
         /// </summary>
         private string getfromhttp(string req)
         {
-            string sefsh = "";
+            string result = "";
             System.Net.HttpWebRequest webRequest = (System.Net.HttpWebRequest)WebRequest.Create(
                  System.Configuration.ConfigurationManager.AppSettings["serviceaddress"] + req);
 
@@ -874,7 +873,7 @@ namespace norritia
                     {
                         data = myStreamReader.ReadToEnd();
                     }
-                    sefsh = extractwebresult(data);
+                    result = extractwebresult(data);
                     
                 }
                 else MessageBox.Show("در انجام عملیات مشکلی وجود دارد .مجددا تلاش نمایید. باتشکر");
@@ -883,7 +882,7 @@ namespace norritia
             {
                 MessageBox.Show("در انجام عملیات مشکلی وجود دارد .مجددا تلاش نمایید. باتشکر");
             }
-            return sefsh;
+            return result;
 
         }
 
