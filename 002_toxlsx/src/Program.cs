@@ -88,7 +88,7 @@ namespace toxlsx
                         {
                             NPOI.SS.UserModel.ISheet oldSheet = oldWb.GetSheetAt(s);
                             NPOI.SS.UserModel.ISheet newSheet = newWb.CreateSheet(oldSheet.SheetName);
-                            ((NPOI.XSSF.UserModel.XSSFSheet)newSheet).IsRightToLeft = true;
+                            newSheet.IsRightToLeft = true;
 
                             // Check row count
                             if (oldSheet.LastRowNum > 1000)
